@@ -166,6 +166,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
                     throw new ArgumentException("StockPickingNotFound");
                 }
 
+                model.Id = id;
                 var res = await _stockPickingService.SaveAsync(applicationId ?? user.ApplicationId, model, user.UserId);
 
                 return res;
