@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -36,6 +37,10 @@ public sealed class Api : IDisposable
         Assert.Equal(status, (int)response.StatusCode);
         return answer.GetProperty(status == 200 ? "data" : "message");
     }
+
+    // The stock of each object, from the quants.
+    public async Task<decimal[]> Stock(params string[] objectIds) =>
+        (await Call("POST", "/v1/stock-quant/count-by-object-id", objectIds)).EnumerateArray().Select(x => x.GetProperty("quantity").GetDecimal()).ToArray();
 
     public static string Query(object filter) => Uri.EscapeDataString(JsonSerializer.Serialize(filter));
 

@@ -10,9 +10,6 @@ public class StockPickingTests
 {
     private static readonly string L = Guid.NewGuid().ToString();
 
-    private static async Task<decimal[]> Stock(Api api, params string[] objectIds) =>
-        (await api.Call("POST", "/v1/stock-quant/count-by-object-id", objectIds)).EnumerateArray().Select(x => x.GetProperty("quantity").GetDecimal()).ToArray();
-
     [Fact]
     public async Task V2_pickings_are_named_in_sequence_and_move_stock_when_done()
     {
@@ -20,18 +17,18 @@ public class StockPickingTests
         var import = await api.Call("POST", "/v2/stock-picking/import?isCompleted=true&isCreateStockQuantInDestLocation=true",
             new { Origin = "PO1", LocationDestId = L, Moves = new[] { new { ObjectId = "A", Quantity = 10 }, new { ObjectId = "B", Quantity = 5 } } });
         Assert.Equal("IMPORT/00001", import.GetProperty("name").GetString());
-        Assert.Equal(new[] { 10m, 5m }, await Stock(api, "A", "B"));
+        Assert.Equal(new[] { 10m, 5m }, await api.Stock("A", "B"));
 
         var export = await api.Call("POST", "/v2/stock-picking/export", new { Origin = "SO1", LocationId = L, Moves = new[] { new { ObjectId = "A", Quantity = 3 } } });
         var exportId = export.GetProperty("id").GetString();
         var done = await api.Call("POST", "/v2/stock-picking/confirm-picking", new[] { exportId });
         Assert.Equal(2, done[0].GetProperty("state").GetInt32());
-        Assert.Equal(new[] { 7m, 5m }, await Stock(api, "A", "B"));
+        Assert.Equal(new[] { 7m, 5m }, await api.Stock("A", "B"));
 
         // without the flag an existing destination quant still rises
         var second = await api.Call("POST", "/v2/stock-picking/import?isCompleted=true", new { LocationDestId = L, Moves = new[] { new { ObjectId = "A", Quantity = 1 } } });
         Assert.Equal("IMPORT/00002", second.GetProperty("name").GetString());
-        Assert.Equal(new[] { 8m }, await Stock(api, "A"));
+        Assert.Equal(new[] { 8m }, await api.Stock("A"));
 
         await api.Call("PUT", $"/v2/stock-picking/{exportId}", new { Origin = "SO2", VoucherType = "export" });
         var exports = await api.Call("POST", "/v2/stock-picking/filter", new { VoucherType = "EXPORT" });
@@ -54,7 +51,7 @@ public class StockPickingTests
         var picking = await api.Call("POST", "/v1/stock-picking?isCompleted=true", new { Origin = "PO1", LocationDestId = L, Moves = new[] { new { ObjectId = "A", Quantity = 4 } } });
         var id = picking.GetProperty("id").GetString();
         Assert.Equal(2, (await api.Call("GET", $"/v1/stock-picking/{id}")).GetProperty("state").GetInt32());
-        Assert.Equal(new[] { 0m }, await Stock(api, "A"));
+        Assert.Equal(new[] { 0m }, await api.Stock("A"));
 
         await api.Call("PUT", $"/v1/stock-picking/{id}", new { Origin = "PO1", Name = "Renamed" });
         var found = await api.Call("GET", "/v1/stock-picking?queryString=" + Api.Query(new { Origin = "PO1" }));
