@@ -37,7 +37,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         {
             return await ExecuteFunction(async (user, applicationId) =>
             {
-                var items = await _stockMoveLineService.GetTracingQuantByObject(applicationId.Value, id);
+                var items = await _stockMoveLineService.GetTracingQuantByObject(applicationId ?? user.ApplicationId, id);
 
                 return items;
             });
@@ -58,7 +58,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
                 queryModel.PageSize = size;
                 queryModel.CurrentPage = page;
 
-                var pagination = await _stockMoveLineService.GetTracingQuantOfListObject(applicationId.Value, queryModel);
+                var pagination = await _stockMoveLineService.GetTracingQuantOfListObject(applicationId ?? user.ApplicationId, queryModel);
 
                 return pagination;
             });

@@ -19,13 +19,14 @@ public sealed class Api : IDisposable
     private readonly WebApplicationFactory<Program> _factory;
     private readonly HttpClient _client;
 
-    public Api()
+    public Api(bool withApplicationId = true)
     {
         _factory = new WebApplicationFactory<Program>()
             .WithWebHostBuilder(builder => builder.UseSetting("ConnectionStrings:Stock", $"Data Source={_database}"));
         _client = _factory.CreateClient();
         _client.DefaultRequestHeaders.Add("X-User-Id", Guid.NewGuid().ToString());
-        _client.DefaultRequestHeaders.Add("X-Application-Id", Guid.NewGuid().ToString());
+        if (withApplicationId)
+            _client.DefaultRequestHeaders.Add("X-Application-Id", Guid.NewGuid().ToString());
     }
 
     // The data of the answer, or its message when the status is not 200.

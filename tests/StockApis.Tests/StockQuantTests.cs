@@ -54,6 +54,12 @@ public class StockQuantTests
             (await api.Call("GET", $"/v1/stock-move-line/tracing-by-object/{A}")).EnumerateArray().Select(x => x.ToString()).OrderBy(x => x));
         Assert.Equal(Rows((await api.Call("GET", "/v1/stock-quant/by-list-object")).GetProperty("content"), "objectId"),
             Rows((await api.Call("GET", "/v1/stock-move-line/tracing-by-list-object")).GetProperty("content"), "objectId"));
+
+        // without the application header, tracing falls back to the user's application
+        using var own = new Api(withApplicationId: false);
+        await own.Call("POST", "/v1/stock-move/inventory-adjustment", new { LocationId = L1, Items = new[] { new { ObjectId = A, Quantity = 3 } } });
+        Assert.Equal(3m, (await own.Call("GET", $"/v1/stock-move-line/tracing-by-object/{A}"))[0].GetProperty("quantity").GetDecimal());
+        Assert.Equal(1, (await own.Call("GET", "/v1/stock-move-line/tracing-by-list-object")).GetProperty("totalRecords").GetInt32());
     }
 
     [Fact]
