@@ -187,7 +187,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
                 }
 
                 model.Id = id;
-                model.VoucherType = "TRANSFER";
+                model.VoucherType = TRANSFER;
 
                 var res = await _stockPickingService.SaveAsync(applicationId ?? user.ApplicationId, model, user.UserId);
 

@@ -38,6 +38,7 @@ public class StockPickingTests
         await api.Call("PUT", $"/v2/stock-picking/transfer/{transfer.GetProperty("id")}", new { Origin = "T2" });
         var transfers = await api.Call("GET", "/v2/stock-picking?filter=" + Api.Query(new { VoucherType = "transfer" }));
         Assert.Equal("T2", transfers.GetProperty("content")[0].GetProperty("origin").GetString());
+        Assert.Equal("transfer", transfers.GetProperty("content")[0].GetProperty("voucherType").GetString());
 
         await api.Call("DELETE", "/v2/stock-picking", transfer.GetProperty("id").GetString());
         await api.Call("POST", "/v2/stock-picking/delete/many", new[] { exportId });
