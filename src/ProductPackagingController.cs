@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.ApiUtils.Controllers;
@@ -27,7 +28,7 @@ public class ProductPackagingController : ApiControllerBase
     }
 
     [HttpGet]
-    [ProducesResponseType(typeof(ResponsePagination<ProductPackaging>), 200)]
+    [ProducesResponseType(typeof(ResponsePagination<ProductPackaging>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetAllAsync(
         [FromQuery] int currentPage = 1,
         [FromQuery] int pageSize = 20,
@@ -44,7 +45,7 @@ public class ProductPackagingController : ApiControllerBase
     );
 
     [HttpGet("{id}")]
-    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Get(Guid id) => await ExecuteFunction<ProductPackaging>(
         async (user, applicationId) =>
         {
@@ -54,7 +55,7 @@ public class ProductPackagingController : ApiControllerBase
     );
 
     [HttpPost]
-    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Create(
         [FromBody] ProductPackagingRequestModel model
     ) => await ExecuteFunction<ProductPackaging>(
@@ -67,7 +68,7 @@ public class ProductPackagingController : ApiControllerBase
     );
 
     [HttpPut("{id}")]
-    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<ProductPackaging>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Update(Guid id,
         [FromBody] ProductPackagingRequestModel model
     ) => await ExecuteFunction<ProductPackaging>(
@@ -85,7 +86,7 @@ public class ProductPackagingController : ApiControllerBase
     );
 
     [HttpPost("delete/many")]
-    [ProducesResponseType(typeof(ResponseObject<bool>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<bool>), StatusCodes.Status200OK)]
     public async Task<IActionResult> DeleteMany(
         [FromBody] Guid[] deleteIds
     ) => await ExecuteFunction<IEnumerable<ProductPackaging>>(

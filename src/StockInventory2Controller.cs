@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.ApiUtils.Controllers;
@@ -28,7 +29,7 @@ public class StockInventory2Controller : ApiControllerBase
     }
 
     [HttpGet]
-    [ProducesResponseType(typeof(ResponsePagination<StockInventoryResponseModelV2>), 200)]
+    [ProducesResponseType(typeof(ResponsePagination<StockInventoryResponseModelV2>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetAllAsync(
         [FromQuery] int page = 1,
         [FromQuery] int size = 20,
@@ -45,7 +46,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpGet("{id}")]
-    [ProducesResponseType(typeof(ResponseObject<StockInventoryResponseModelV2>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<StockInventoryResponseModelV2>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Get(Guid id) => await ExecuteFunction<StockInventoryResponseModelV2>(
         async (user, applicationId) =>
         {
@@ -55,7 +56,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpPost]
-    [ProducesResponseType(typeof(ResponseObject<StockInventoryResponseModelV2>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<StockInventoryResponseModelV2>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Create(
         [FromBody] StockInventoryRequestModelV2 model
     ) => await ExecuteFunction<StockInventoryResponseModelV2>(
@@ -67,7 +68,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpPut("{id}")]
-    [ProducesResponseType(typeof(ResponseObject<StockInventory>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<StockInventory>), StatusCodes.Status200OK)]
     public async Task<IActionResult> Update(Guid id,
         [FromBody] StockInventoryRequestModelV2 model
     ) => await ExecuteFunction<StockInventoryResponseModelV2>(
@@ -84,7 +85,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpPost("confirm-inventory")]
-    [ProducesResponseType(typeof(ResponseList<StockInventory>), 200)]
+    [ProducesResponseType(typeof(ResponseList<StockInventory>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ConfirmPicking(
         [FromBody] List<Guid> inventoryIds
     ) => await ExecuteFunction<IEnumerable<StockInventory>>(
@@ -96,7 +97,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpDelete("{id}")]
-    [ProducesResponseType(typeof(ResponseObject<StockInventory>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<StockInventory>), StatusCodes.Status200OK)]
     public async Task<IActionResult> DeleteMany(
         Guid id
     ) => await ExecuteFunction<StockInventory>(
@@ -108,7 +109,7 @@ public class StockInventory2Controller : ApiControllerBase
     );
 
     [HttpPost("delete/many")]
-    [ProducesResponseType(typeof(ResponseObject<List<StockInventory>>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<List<StockInventory>>), StatusCodes.Status200OK)]
     public async Task<IActionResult> DeleteMany(
         [FromBody] DeleteStockInventoryRequestModel deleteIds
     ) => await ExecuteFunction<List<StockInventory>>(

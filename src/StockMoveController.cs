@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.Common;
@@ -32,7 +33,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Get
         /// </summary>
         [HttpGet]
-        [ProducesResponseType(typeof(ResponsePagination<StockMove>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockMove>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetAllAsync([FromQuery] int currentPage = 1, 
             [FromQuery] int pageSize = 20,
             [FromQuery] string queryString = "{ }")
@@ -50,7 +51,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpGet("{id}")]
-        [ProducesResponseType(typeof(ResponseObject<StockMove>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockMove>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Get(Guid id)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -64,7 +65,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Create stock move
         /// </summary>
         [HttpPost]
-        [ProducesResponseType(typeof(ResponseObject<StockMove>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockMove>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Create([FromBody] StockMoveRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -78,7 +79,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Create inventory adjustment
         /// </summary>
         [HttpPost("inventory-adjustment")]
-        [ProducesResponseType(typeof(ResponseObject<StockMove>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockMove>), StatusCodes.Status200OK)]
         public async Task<IActionResult> CreateAndApproveInventoryAdjustment([FromBody] CreateInventoryAdjustmentModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -92,7 +93,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Update stock move item
         /// </summary>
         [HttpPut("{id}")]
-        [ProducesResponseType(typeof(ResponseObject<StockMove>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockMove>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Update(Guid id, [FromBody] StockMoveRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -116,7 +117,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Delete stock move
         /// </summary>
         [HttpPost("delete/many")]
-        [ProducesResponseType(typeof(ResponseObject<bool>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<bool>), StatusCodes.Status200OK)]
         public async Task<IActionResult> DeleteMany([FromBody] DeleteStockMoveRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.Common;
@@ -32,7 +33,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Get stock quant tracing of an object
         /// </summary>
         [HttpGet("tracing-by-object/{id}")]
-        [ProducesResponseType(typeof(ResponseList<StockQuantStatisticsDetailsModel>), 200)]
+        [ProducesResponseType(typeof(ResponseList<StockQuantStatisticsDetailsModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetStockQuantOfListObject(Guid id)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -47,7 +48,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// Get stock quant of list objects
         /// </summary>
         [HttpGet("tracing-by-list-object")]
-        [ProducesResponseType(typeof(ResponsePagination<StockQuantStatisticsByObjectModel>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockQuantStatisticsByObjectModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetStockQuantOfListObject([FromQuery] int page = 1,
             [FromQuery] int size = 20,
             [FromQuery] string filter = "{ }")

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Versioning;
 using Microsoft.Extensions.Hosting;
@@ -45,7 +46,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpGet]
-        [ProducesResponseType(typeof(ResponsePagination<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetAllAsync(
             [FromQuery] int page = 1,
             [FromQuery] int size = 20,
@@ -64,7 +65,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPost("filter")]
-        [ProducesResponseType(typeof(ResponsePagination<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetAllFilterAsync([FromBody] StockPickingQueryModel queryModel)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -76,7 +77,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpGet("{id}")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Get(Guid id)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -88,7 +89,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPost("confirm-picking")]
-        [ProducesResponseType(typeof(ResponseList<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseList<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> ConfirmPicking([FromBody] List<Guid> pickingIds)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -100,7 +101,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPost("{type}")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Create(string type, bool isCompleted, bool isCreateStockQuantInDestLocation, [FromBody] StockPickingRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -145,7 +146,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPost("transfer")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> CreateWithVoucherTypeTransfer(bool isCompleted, bool isCreateStockQuantInDestLocation, [FromBody] StockPickingRequestModel model)
         {
             var actionResult = await Create(TRANSFER, isCompleted, isCreateStockQuantInDestLocation, model);
@@ -154,7 +155,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPut("{id}")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> Update(Guid id, [FromBody] StockPickingRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -174,7 +175,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPut("transfer/{id}")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> UpdateWithVoucherTypeTransfer(Guid id, [FromBody] StockPickingRequestModel model)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -196,7 +197,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpDelete]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> DeleteAsync([FromBody] Guid id)
         {
             return await ExecuteFunction(async (user, applicationId) =>
@@ -208,7 +209,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         }
 
         [HttpPost("delete/many")]
-        [ProducesResponseType(typeof(ResponseList<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseList<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> DeleteManyAsync([FromBody] Guid[] ids)
         {
             return await ExecuteFunction(async (user, applicationId) =>

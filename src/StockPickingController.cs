@@ -38,7 +38,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// <summary>
         /// 获取列表filter
         /// </summary>
-        [ProducesResponseType(typeof(ResponsePagination<StockPicking>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockPicking>), StatusCodes.Status200OK)]
         [HttpGet("filter")]
         [Obsolete("Use GET instead.")]
         public async Task<IActionResult> GetFilterAsync([FromQuery] int currentPage = 1, [FromQuery] int pageSize = 20, [FromQuery] string queryString = "{ }")
@@ -55,7 +55,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// <summary>
         /// 获取列表filter
         /// </summary>
-        [ProducesResponseType(typeof(ResponsePagination<StockPicking>), 200)]
+        [ProducesResponseType(typeof(ResponsePagination<StockPicking>), StatusCodes.Status200OK)]
         [HttpGet]
         public async Task<IActionResult> GetAllAsync([FromQuery] int currentPage = 1, [FromQuery] int pageSize = 20, [FromQuery] string queryString = "{ }")
         {
@@ -72,7 +72,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// 前端调用读取详情Id
         /// </summary>
         /// <param name="id">Id引用</param>
-        [ProducesResponseType(typeof(ResponseObject<StockPicking>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPicking>), StatusCodes.Status200OK)]
         [HttpGet("{id}")]
         public async Task<IActionResult> Get(Guid id)
         {
@@ -85,7 +85,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// <summary>
         /// 新增
         /// </summary>     
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         [HttpPost]
         public async Task<IActionResult> Create([FromBody] StockPickingRequestModel model, [FromQuery] bool isCompleted)
         {
@@ -100,7 +100,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// <summary>
         /// 更新
         /// </summary>
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         [HttpPut("{id}")]
         public async Task<IActionResult> Update(Guid id, [FromBody] StockPickingRequestModel model)
         {
@@ -120,7 +120,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
 		/// <summary>
         /// 多个删除
         /// </summary>     
-        [ProducesResponseType(typeof(ResponseObject<List<StockPickingViewModel>>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<List<StockPickingViewModel>>), StatusCodes.Status200OK)]
 		[HttpPost("delete/many")]
         public async Task<IActionResult> DeleteMany([FromBody] DeleteStockPickingRequestModel deleteIds)
         {
@@ -131,7 +131,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
 
         }
         [HttpPatch("lock-picking")]
-        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), 200)]
+        [ProducesResponseType(typeof(ResponseObject<StockPickingViewModel>), StatusCodes.Status200OK)]
         public async Task<IActionResult> LockStockPicking([FromQuery] string origin)
         {
             return await ExecuteFunction(async (user, applicationId) =>

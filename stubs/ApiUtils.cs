@@ -29,16 +29,16 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             try
             {
                 var data = await function(_httpRequestHelper.GetUser(Request), _httpRequestHelper.GetApplicationId(Request));
-                return Ok(new ResponseObject<T> { Code = 200, Message = "Success", Data = data });
+                return Ok(new ResponseObject<T> { Code = StatusCodes.Status200OK, Message = "Success", Data = data });
             }
             catch (ArgumentException e)
             {
-                return BadRequest(new ResponseObject<T> { Code = 400, Message = e.Message });
+                return BadRequest(new ResponseObject<T> { Code = StatusCodes.Status400BadRequest, Message = e.Message });
             }
             catch (Exception e)
             {
                 _logger.LogError(e, "{Path} failed", Request.Path);
-                return StatusCode(500, new ResponseObject<T> { Code = 500, Message = e.Message });
+                return StatusCode(StatusCodes.Status500InternalServerError, new ResponseObject<T> { Code = StatusCodes.Status500InternalServerError, Message = e.Message });
             }
         }
     }
