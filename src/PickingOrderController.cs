@@ -23,16 +23,16 @@ public class PickingOrderController : ApiControllerBase
 
 
     public PickingOrderController(
-        IPickingOrderService stockService,
+        IPickingOrderService pickingOrderService,
         IHttpRequestHelper httpRequestHelper,
         ILogger<ApiControllerBase> logger
     ) : base(httpRequestHelper, logger)
     {
-        _pickingOrderService = stockService;
+        _pickingOrderService = pickingOrderService;
     }
 
     [HttpPost]
-    public async Task<IActionResult> CreateStock([FromBody] StockPickingModel model)
+    public async Task<IActionResult> CreatePickingOrder([FromBody] StockPickingModel model)
     {
         var response = await ExecuteFunction(async (user, applicationId) =>
         {
@@ -44,7 +44,7 @@ public class PickingOrderController : ApiControllerBase
 
     [HttpGet]
     [ProducesResponseType(typeof(bool), StatusCodes.Status200OK)]
-    public virtual async Task<IActionResult> GetLastStock([FromQuery] string origin)
+    public virtual async Task<IActionResult> GetLastPickingOrder([FromQuery] string origin)
     {
         var response = await ExecuteFunction(async (user, applicationId) =>
         {
@@ -83,8 +83,8 @@ public class PickingOrderController : ApiControllerBase
     {
         var response = await ExecuteFunction(async (user, applicationId) =>
         {
-            var stock = await _pickingOrderService.FindAsync(applicationId ?? user.ApplicationId, id);
-            if (stock == null)
+            var picking = await _pickingOrderService.FindAsync(applicationId ?? user.ApplicationId, id);
+            if (picking == null)
             {
                 throw new Exception("PickingNotFound");
             }

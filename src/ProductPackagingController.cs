@@ -74,8 +74,8 @@ public class ProductPackagingController : ApiControllerBase
     ) => await ExecuteFunction<ProductPackaging>(
         async (user, applicationId) =>
         {
-            var warehouse = await _productPackagingService.FindAsync(applicationId ?? user.ApplicationId, id);
-            if (warehouse == null)
+            var packaging = await _productPackagingService.FindAsync(applicationId ?? user.ApplicationId, id);
+            if (packaging == null)
                 throw new ArgumentException("ProductPackagingNotFound");
 
             var entity = AutoMapperUtils.AutoMap<ProductPackagingRequestModel, ProductPackaging>(model);
@@ -92,8 +92,8 @@ public class ProductPackagingController : ApiControllerBase
     ) => await ExecuteFunction<IEnumerable<ProductPackaging>>(
         async (user, applicationId) =>
         {
-            var products = await _productPackagingService.DeleteManyAsync(applicationId ?? user.ApplicationId, deleteIds);
-            return products;
+            var packagings = await _productPackagingService.DeleteManyAsync(applicationId ?? user.ApplicationId, deleteIds);
+            return packagings;
         }
     );
 

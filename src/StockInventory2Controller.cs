@@ -74,8 +74,8 @@ public class StockInventory2Controller : ApiControllerBase
     ) => await ExecuteFunction<StockInventoryResponseModelV2>(
         async (user, applicationId) =>
         {
-            var warehouse = await _stockInventoryServiceV2.FindAsync(applicationId ?? user.ApplicationId, id, includeCart: false);
-            if (warehouse == null)
+            var inventory = await _stockInventoryServiceV2.FindAsync(applicationId ?? user.ApplicationId, id, includeCart: false);
+            if (inventory == null)
                 throw new ArgumentException("StockInventoryNotFound");
 
             model.Id = id;
@@ -86,7 +86,7 @@ public class StockInventory2Controller : ApiControllerBase
 
     [HttpPost("confirm-inventory")]
     [ProducesResponseType(typeof(ResponseList<StockInventory>), StatusCodes.Status200OK)]
-    public async Task<IActionResult> ConfirmPicking(
+    public async Task<IActionResult> ConfirmInventory(
         [FromBody] List<Guid> inventoryIds
     ) => await ExecuteFunction<IEnumerable<StockInventory>>(
         async (user, applicationId) =>
@@ -98,13 +98,13 @@ public class StockInventory2Controller : ApiControllerBase
 
     [HttpDelete("{id}")]
     [ProducesResponseType(typeof(ResponseObject<StockInventory>), StatusCodes.Status200OK)]
-    public async Task<IActionResult> DeleteMany(
+    public async Task<IActionResult> DeleteAsync(
         Guid id
     ) => await ExecuteFunction<StockInventory>(
         async (user, applicationId) =>
         {
-            var products = await _stockInventoryServiceV2.DeleteAsync(applicationId ?? user.ApplicationId, id);
-            return products;
+            var inventory = await _stockInventoryServiceV2.DeleteAsync(applicationId ?? user.ApplicationId, id);
+            return inventory;
         }
     );
 
@@ -115,8 +115,8 @@ public class StockInventory2Controller : ApiControllerBase
     ) => await ExecuteFunction<List<StockInventory>>(
         async (user, applicationId) =>
         {
-            var products = await _stockInventoryServiceV2.DeleteManyAsync(applicationId ?? user.ApplicationId, deleteIds);
-            return products;
+            var inventories = await _stockInventoryServiceV2.DeleteManyAsync(applicationId ?? user.ApplicationId, deleteIds);
+            return inventories;
         }
     );
 

@@ -34,7 +34,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// </summary>
         [HttpGet("tracing-by-object/{id}")]
         [ProducesResponseType(typeof(ResponseList<StockQuantStatisticsDetailsModel>), StatusCodes.Status200OK)]
-        public async Task<IActionResult> GetStockQuantOfListObject(Guid id)
+        public async Task<IActionResult> GetTracingQuantByObject(Guid id)
         {
             return await ExecuteFunction(async (user, applicationId) =>
             {
@@ -49,7 +49,7 @@ namespace GALREVAN.SWarehouse.StockApis.Controllers
         /// </summary>
         [HttpGet("tracing-by-list-object")]
         [ProducesResponseType(typeof(ResponsePagination<StockQuantStatisticsByObjectModel>), StatusCodes.Status200OK)]
-        public async Task<IActionResult> GetStockQuantOfListObject([FromQuery] int page = 1,
+        public async Task<IActionResult> GetTracingQuantOfListObject([FromQuery] int page = 1,
             [FromQuery] int size = 20,
             [FromQuery] string filter = "{ }")
         {
